@@ -1,0 +1,89 @@
+using System;
+using System.Net.Mail;
+using System.Net;
+using System.Xml.Serialization;
+using System.IO;
+using System.Text;
+using System.Net.Mime;
+using TheArtOfDev.HtmlRenderer.PdfSharp;
+
+namespace EnvoieMailSELRITRO
+{
+    public  class Program
+    {
+        static void Main(string[] args)
+        {
+            int k = 0;
+
+            string xmlpath = File.ReadAllText(@args[0], Encoding.Default);
+
+            var serializer = new XmlSerializer(typeof(Shema.root));
+            using (TextReader reader = new StringReader(xmlpath))
+            {
+                Shema.root result = (Shema.root)serializer.Deserialize(reader);
+
+                foreach (Shema.Recepteur item in result.recepteur)
+                {
+                    string from = result.envoyeur.nomCompte;
+                    string to = item.mail;
+                    MailMessage message = new MailMessage(from, to);
+                    message.Subject = item.objet;
+                    message.IsBodyHtml = true;
+
+                    string content = "";
+
+                    // Format HTML
+                    if (item.typePj == "html")
+                    {
+                        content = item.contenu + System.IO.File.ReadAllText(@item.pj, Encoding.Default);
+                        message.Body = content;
+                    }
+
+                    SmtpClient smtpclinet;
+
+                    // Format PDF
+                    if (item.typePj == "htmltopdf")
+                    {
+                        content = item.contenu;
+
+                        byte[] bytes = null;
+                        using (var memPdf = new MemoryStream())
+                        {
+                            var pdf = PdfGenerator.GeneratePdf(item.facture, PdfSharp.PageSize.Executive, 0);
+                            pdf.Save(memPdf);
+                            bytes = memPdf.ToArray();
+                        }
+
+                        message.Body = item.contenu;
+                        message.Attachments.Add(new Attachment(new MemoryStream(bytes), "facture.pdf"));
+                    }
+
+                    if (item.typePj == "pdf")
+                    {
+                        content = item.contenu;
+                        message.Body = content;
+
+                        byte[] bytes = System.IO.File.ReadAllBytes(item.pj);
+                        message.Attachments.Add(new Attachment(new MemoryStream(bytes), "piecejointe.pdf"));
+                    }
+
+
+                    smtpclinet = new SmtpClient(result.envoyeur.smtp, Convert.ToInt32(result.envoyeur.port));
+                    smtpclinet.UseDefaultCredentials = true;
+                    smtpclinet.Credentials = new NetworkCredential(result.envoyeur.nomCompte, result.envoyeur.pass);
+                    smtpclinet.EnableSsl = false;
+                    try
+                    {
+                        smtpclinet.Send(message);
+                    }
+                    catch (Exception ex)
+                    {
+                        k = k + 1;
+                        Console.WriteLine("Exception caught in CreateTestMessage2(): {0}", ex.ToString());
+                    }
+                }
+            }
+        }
+
+    }
+}
