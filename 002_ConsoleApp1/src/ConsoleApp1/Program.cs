@@ -49,7 +49,7 @@ namespace GenerationDataMatrix
             {
                 var barcodeWriter = new BarcodeWriter()
                 {
-                    Format = BarcodeFormat.DATAMATRIX,
+                    Format = BarcodeFormat.DATA_MATRIX,
                     Options = new EncodingOptions
                     {
                         Width = 75,
