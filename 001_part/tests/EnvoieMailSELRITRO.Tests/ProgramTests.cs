@@ -1,0 +1,94 @@
+using System;
+using System.Buffers;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using MimeKit;
+using PdfSharp.Pdf.IO;
+using SmtpServer;
+using SmtpServer.Protocol;
+using SmtpServer.Storage;
+using Xunit;
+
+public class ProgramTests
+{
+    class Store : MessageStore
+    {
+        public readonly ConcurrentDictionary<string, MimeMessage> Mails = new();
+
+        public override Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken token)
+        {
+            var mail = MimeMessage.Load(new MemoryStream(buffer.ToArray()));
+            Mails[mail.Subject] = mail;
+            return Task.FromResult(SmtpResponse.Ok);
+        }
+    }
+
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    static readonly string Dir = Directory.CreateTempSubdirectory().FullName;
+
+    static void Run(int port)
+    {
+        File.WriteAllText(Path.Combine(Dir, "pj.html"), "<p>Votre facture</p>");
+        File.WriteAllBytes(Path.Combine(Dir, "pj.pdf"), new byte[] { 37, 80, 68, 70, 1, 2, 3 });
+        string Recepteur(string type, string pj) =>
+            $"<recepteur><mail>client@example.com</mail><objet>{type}</objet><contenu>Bonjour</contenu>" +
+            $"<facture>&lt;h1&gt;Facture 42&lt;/h1&gt;</facture><pj>{Path.Combine(Dir, pj)}</pj><typePj>{type}</typePj></recepteur>";
+        var xml = Path.Combine(Dir, "mails.xml");
+        File.WriteAllText(xml, $"<root><envoyeur><smtp>127.0.0.1</smtp><port>{port}</port><nomCompte>selritro@example.com</nomCompte>" +
+            $"<pass>secret</pass></envoyeur>{Recepteur("html", "pj.html")}{Recepteur("htmltopdf", "")}{Recepteur("pdf", "pj.pdf")}</root>");
+        typeof(EnvoieMailSELRITRO.Program).Assembly.EntryPoint.Invoke(null, new object[] { new[] { xml } });
+    }
+
+    [Fact]
+    public void SendsOneMailPerRecepteur()
+    {
+        var store = new Store();
+        var port = FreePort();
+        var services = new SmtpServer.ComponentModel.ServiceProvider();
+        services.Add(store);
+        var options = new SmtpServerOptionsBuilder().ServerName("localhost")
+            .Endpoint(e => e.Endpoint(new IPEndPoint(IPAddress.Loopback, port))).Build();
+        using var stop = new CancellationTokenSource();
+        var server = new SmtpServer.SmtpServer(options, services).StartAsync(stop.Token);
+
+        Run(port);
+
+        Assert.Equal("Bonjour<p>Votre facture</p>", store.Mails["html"].HtmlBody.TrimEnd());
+        var facture = store.Mails["htmltopdf"].Attachments.OfType<MimePart>().Single();
+        Assert.Equal("facture.pdf", facture.FileName);
+        var pdf = new MemoryStream();
+        facture.Content.DecodeTo(pdf);
+        Assert.Equal(540, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).Pages[0].Width.Point);
+        var piece = store.Mails["pdf"].Attachments.OfType<MimePart>().Single();
+        Assert.Equal("piecejointe.pdf", piece.FileName);
+        var bytes = new MemoryStream();
+        piece.Content.DecodeTo(bytes);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Dir, "pj.pdf")), bytes.ToArray());
+        stop.Cancel();
+    }
+
+    [Fact]
+    public void ReportsEachFailedSendAndGoesOn()
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try { Run(FreePort()); }
+        finally { Console.SetOut(console); }
+
+        Assert.Equal(3, output.ToString().Split("Exception caught in CreateTestMessage2(): ").Length - 1);
+    }
+}
