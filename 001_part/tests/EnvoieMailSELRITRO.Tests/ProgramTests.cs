@@ -62,21 +62,22 @@ public class ProgramTests
         var options = new SmtpServerOptionsBuilder().ServerName("localhost")
             .Endpoint(e => e.Endpoint(new IPEndPoint(IPAddress.Loopback, port))).Build();
         using var stop = new CancellationTokenSource();
-        var server = new SmtpServer.SmtpServer(options, services).StartAsync(stop.Token);
+        _ = new SmtpServer.SmtpServer(options, services).StartAsync(stop.Token);
 
         Run(port);
 
         Assert.Equal("Bonjour<p>Votre facture</p>", store.Mails["html"].HtmlBody.TrimEnd());
-        var facture = store.Mails["htmltopdf"].Attachments.OfType<MimePart>().Single();
-        Assert.Equal("facture.pdf", facture.FileName);
-        var pdf = new MemoryStream();
-        facture.Content.DecodeTo(pdf);
-        Assert.Equal(540, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).Pages[0].Width.Point);
-        var piece = store.Mails["pdf"].Attachments.OfType<MimePart>().Single();
-        Assert.Equal("piecejointe.pdf", piece.FileName);
-        var bytes = new MemoryStream();
-        piece.Content.DecodeTo(bytes);
-        Assert.Equal(File.ReadAllBytes(Path.Combine(Dir, "pj.pdf")), bytes.ToArray());
+        byte[] Attached(string objet, string name)
+        {
+            var part = store.Mails[objet].Attachments.OfType<MimePart>().Single();
+            Assert.Equal(name, part.FileName);
+            var bytes = new MemoryStream();
+            part.Content.DecodeTo(bytes);
+            return bytes.ToArray();
+        }
+        var pdf = PdfReader.Open(new MemoryStream(Attached("htmltopdf", "facture.pdf")), PdfDocumentOpenMode.Import);
+        Assert.Equal(540, pdf.Pages[0].Width.Point);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Dir, "pj.pdf")), Attached("pdf", "piecejointe.pdf"));
         stop.Cancel();
     }
 
