@@ -71,7 +71,7 @@ namespace EnvoieMailSELRITRO
                     smtpclinet = new SmtpClient(result.envoyeur.smtp, Convert.ToInt32(result.envoyeur.port));
                     smtpclinet.UseDefaultCredentials = true;
                     smtpclinet.Credentials = new NetworkCredential(result.envoyeur.nomCompte, result.envoyeur.pass);
-                    smtpclinet.EnableSsl = false;
+                    smtpclinet.EnableSsl = true;
                     try
                     {
                         smtpclinet.Send(message);

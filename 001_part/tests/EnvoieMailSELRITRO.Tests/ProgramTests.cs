@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using MimeKit;
@@ -23,7 +25,7 @@ public class ProgramTests
         public override Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken token)
         {
             var mail = MimeMessage.Load(new MemoryStream(buffer.ToArray()));
-            Mails[mail.Subject] = mail;
+            if (context.Pipe.IsSecure) Mails[mail.Subject] = mail;
             return Task.FromResult(SmtpResponse.Ok);
         }
     }
@@ -59,8 +61,11 @@ public class ProgramTests
         var port = FreePort();
         var services = new SmtpServer.ComponentModel.ServiceProvider();
         services.Add(store);
+        using var cert = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
+        ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => c.GetCertHashString() == cert.GetCertHashString();
         var options = new SmtpServerOptionsBuilder().ServerName("localhost")
-            .Endpoint(e => e.Endpoint(new IPEndPoint(IPAddress.Loopback, port))).Build();
+            .Endpoint(e => e.Endpoint(new IPEndPoint(IPAddress.Loopback, port)).Certificate(cert)).Build();
         using var stop = new CancellationTokenSource();
         _ = new SmtpServer.SmtpServer(options, services).StartAsync(stop.Token);
 
