@@ -15,10 +15,10 @@ namespace EnvoieMailSELRITRO
         {
             int k = 0;
 
-            string xmlpath = File.ReadAllText(@args[0], Encoding.Default);
+            string xml = File.ReadAllText(@args[0], Encoding.Default);
 
             var serializer = new XmlSerializer(typeof(Shema.root));
-            using (TextReader reader = new StringReader(xmlpath))
+            using (TextReader reader = new StringReader(xml))
             {
                 Shema.root result = (Shema.root)serializer.Deserialize(reader);
 
@@ -39,7 +39,7 @@ namespace EnvoieMailSELRITRO
                         message.Body = content;
                     }
 
-                    SmtpClient smtpclinet;
+                    SmtpClient smtpClient;
 
                     // Format PDF
                     if (item.typePj == "htmltopdf")
@@ -68,13 +68,13 @@ namespace EnvoieMailSELRITRO
                     }
 
 
-                    smtpclinet = new SmtpClient(result.envoyeur.smtp, Convert.ToInt32(result.envoyeur.port));
-                    smtpclinet.UseDefaultCredentials = true;
-                    smtpclinet.Credentials = new NetworkCredential(result.envoyeur.nomCompte, result.envoyeur.pass);
-                    smtpclinet.EnableSsl = true;
+                    smtpClient = new SmtpClient(result.envoyeur.smtp, Convert.ToInt32(result.envoyeur.port));
+                    smtpClient.UseDefaultCredentials = true;
+                    smtpClient.Credentials = new NetworkCredential(result.envoyeur.nomCompte, result.envoyeur.pass);
+                    smtpClient.EnableSsl = true;
                     try
                     {
-                        smtpclinet.Send(message);
+                        smtpClient.Send(message);
                     }
                     catch (Exception ex)
                     {
