@@ -4,7 +4,6 @@ using System.Net;
 using System.Xml.Serialization;
 using System.IO;
 using System.Text;
-using System.Net.Mime;
 using TheArtOfDev.HtmlRenderer.PdfSharp;
 
 namespace EnvoieMailSELRITRO
@@ -15,7 +14,7 @@ namespace EnvoieMailSELRITRO
         {
             int k = 0;
 
-            string xml = File.ReadAllText(@args[0], Encoding.Default);
+            string xml = File.ReadAllText(args[0], Encoding.Default);
 
             var serializer = new XmlSerializer(typeof(Shema.root));
             using (TextReader reader = new StringReader(xml))
@@ -30,22 +29,15 @@ namespace EnvoieMailSELRITRO
                     message.Subject = item.objet;
                     message.IsBodyHtml = true;
 
-                    string content = "";
-
                     // Format HTML
                     if (item.typePj == "html")
                     {
-                        content = item.contenu + System.IO.File.ReadAllText(@item.pj, Encoding.Default);
-                        message.Body = content;
+                        message.Body = item.contenu + File.ReadAllText(item.pj, Encoding.Default);
                     }
-
-                    SmtpClient smtpClient;
 
                     // Format PDF
                     if (item.typePj == "htmltopdf")
                     {
-                        content = item.contenu;
-
                         byte[] bytes = null;
                         using (var memPdf = new MemoryStream())
                         {
@@ -60,15 +52,14 @@ namespace EnvoieMailSELRITRO
 
                     if (item.typePj == "pdf")
                     {
-                        content = item.contenu;
-                        message.Body = content;
+                        message.Body = item.contenu;
 
-                        byte[] bytes = System.IO.File.ReadAllBytes(item.pj);
+                        byte[] bytes = File.ReadAllBytes(item.pj);
                         message.Attachments.Add(new Attachment(new MemoryStream(bytes), "piecejointe.pdf"));
                     }
 
 
-                    smtpClient = new SmtpClient(result.envoyeur.smtp, Convert.ToInt32(result.envoyeur.port));
+                    var smtpClient = new SmtpClient(result.envoyeur.smtp, Convert.ToInt32(result.envoyeur.port));
                     smtpClient.UseDefaultCredentials = true;
                     smtpClient.Credentials = new NetworkCredential(result.envoyeur.nomCompte, result.envoyeur.pass);
                     smtpClient.EnableSsl = true;
